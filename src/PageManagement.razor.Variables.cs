@@ -1,0 +1,12 @@
+using MudBlazor;
+
+namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
+{
+    public partial class PageManagement
+    {
+        private MudTable<Volo.CmsKit.Admin.Pages.PageDto> _page;
+        private MudDialog _dialog;
+        private Volo.CmsKit.Admin.Pages.PageDto _pageToDelete;
+        private string _filter;
+    }
+}
