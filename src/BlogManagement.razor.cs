@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Volo.Abp.AspNetCore.Components.Web.Theming.MudBlazor.Layout;
 using Volo.Abp.GlobalFeatures;
+using Volo.CmsKit.GlobalFeatures;
 using Volo.CmsKit.Admin.Blogs;
 using Volo.CmsKit.Blogs;
 

@@ -9,7 +9,7 @@ using MudBlazor;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.MudBlazorUI.Components;
 using Volo.CmsKit.Admin.Comments;
-using Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit.CommentManagement;
+using static Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit.CommentManagement;
 
 namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit;
 

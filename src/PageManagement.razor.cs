@@ -4,6 +4,7 @@ using MudBlazor;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.AspNetCore.Components.Web.Theming.MudBlazor.Layout;
 using Volo.CmsKit.Admin.Pages;
+using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
