@@ -15,7 +15,6 @@ using Volo.Abp.SettingManagement.Blazor.MudBlazor.Pages.SettingManagement;
 using Volo.CmsKit.Admin.Contact;
 using Volo.Abp.GlobalFeatures;
 using Volo.CmsKit.Admin.Menus;
-using Volo.CmsKit.Features;
 using Volo.CmsKit.GlobalFeatures;
 using Volo.CmsKit.Localization;
 

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using System.Security.Claims;
+using System.Threading.Tasks;
+using Bunit;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using Stubs;
+using Volo.Abp.Authorization;
+using Volo.Abp.Modularity;
+using Volo.CmsKit.Pro.Admin.Blazor.MudBlazor;
+
+namespace CmsKitAdmin.Tests;
+
+/// <summary>
+/// A bUnit context joined as the host joins the module: the stand-ins' registration, the module's
+/// start and a signed-in admin whose permissions come from the settings (all by default).
+/// </summary>
+public abstract class ModuleTestContext : BunitContext
+{
+    protected ModuleTestContext(params string[] permissions)
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        var settings = new Dictionary<string, string>();
+        for (var i = 0; i < permissions.Length; i++)
+        {
+            settings["Permissions:" + i] = permissions[i];
+        }
+
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(settings).Build();
+        Services.AddSingleton<IConfiguration>(configuration);
+        Services.AddCmsKitStandIns();
+        Services.AddCascadingAuthenticationState();
+        Services.AddSingleton<AuthenticationStateProvider>(new SignedInUser(StandInAuthenticationHandler.CreateAdmin(configuration)));
+        new CmsKitProAdminBlazorMudBlazorModule().ConfigureServices(new ServiceConfigurationContext(Services));
+    }
+
+    protected T Get<T>() => Services.GetRequiredService<T>();
+
+    /// <summary>Renders the page inside MudBlazor's providers, as the host's layout does.</summary>
+    protected IRenderedComponent<TPage> RenderPage<TPage>(params (string Name, object Value)[] parameters) where TPage : IComponent
+    {
+        var root = Render(builder =>
+        {
+            builder.OpenComponent<MudPopoverProvider>(0);
+            builder.CloseComponent();
+            builder.OpenComponent<MudDialogProvider>(1);
+            builder.CloseComponent();
+            builder.OpenComponent<MudSnackbarProvider>(2);
+            builder.CloseComponent();
+            builder.OpenComponent<TPage>(3);
+            foreach (var (name, value) in parameters)
+            {
+                builder.AddComponentParameter(4, name, value);
+            }
+            builder.CloseComponent();
+        });
+        return root.FindComponent<TPage>();
+    }
+
+    private class SignedInUser : AuthenticationStateProvider
+    {
+        private readonly ClaimsPrincipal _user;
+
+        public SignedInUser(ClaimsPrincipal user)
+        {
+            _user = user;
+        }
+
+        public override Task<AuthenticationState> GetAuthenticationStateAsync() => Task.FromResult(new AuthenticationState(_user));
+    }
+}
