@@ -24,10 +24,10 @@ builder.Services.AddCascadingAuthenticationState();
 builder.Services.AddCmsKitStandIns();
 
 // The module's global features are on, but for those the settings name in "DisabledGlobalFeatures".
-var disabledFeatures = builder.Configuration.GetSection("DisabledGlobalFeatures").Get<string[]>() ?? [];
-foreach (var feature in GlobalFeatureManager.Instance.Modules.CmsKit().GetFeatures().Where(f => !disabledFeatures.Contains(f.FeatureName)))
+GlobalFeatureManager.Instance.Modules.CmsKit().EnableAll();
+foreach (var feature in builder.Configuration.GetSection("DisabledGlobalFeatures").Get<string[]>() ?? [])
 {
-    GlobalFeatureManager.Instance.Enable(feature.FeatureName);
+    GlobalFeatureManager.Instance.Disable(feature);
 }
 
 new CmsKitProAdminBlazorMudBlazorModule().ConfigureServices(new ServiceConfigurationContext(builder.Services));

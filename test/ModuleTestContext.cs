@@ -10,8 +10,13 @@ using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Stubs;
 using Volo.Abp.Authorization;
+using Volo.Abp.GlobalFeatures;
 using Volo.Abp.Modularity;
+using Volo.CmsKit.GlobalFeatures;
 using Volo.CmsKit.Pro.Admin.Blazor.MudBlazor;
+
+// The global features are one switchboard for the whole process, so tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CmsKitAdmin.Tests;
 
@@ -35,6 +40,7 @@ public abstract class ModuleTestContext : BunitContext
         Services.AddCmsKitStandIns();
         Services.AddCascadingAuthenticationState();
         Services.AddSingleton<AuthenticationStateProvider>(new SignedInUser(StandInAuthenticationHandler.CreateAdmin(configuration)));
+        GlobalFeatureManager.Instance.Modules.CmsKit().EnableAll();
         new CmsKitProAdminBlazorMudBlazorModule().ConfigureServices(new ServiceConfigurationContext(Services));
     }
 
