@@ -14,7 +14,7 @@ namespace Volo.Abp.AspNetCore.Components.Web
         Task<string> GetBaseUrlAsync(string remoteServiceName = null);
     }
 
-    /// <summary>The back-end is served by the host itself, so its base URL is the host's.</summary>
+    /// <summary>The back-end is served by the host itself, so its base URL is the host's (ending in "/", as callers append paths to it).</summary>
     public class HostServerUrlProvider : IServerUrlProvider
     {
         private readonly NavigationManager _navigationManager;
@@ -24,7 +24,7 @@ namespace Volo.Abp.AspNetCore.Components.Web
             _navigationManager = navigationManager;
         }
 
-        public Task<string> GetBaseUrlAsync(string remoteServiceName = null) => Task.FromResult(_navigationManager.BaseUri.TrimEnd('/'));
+        public Task<string> GetBaseUrlAsync(string remoteServiceName = null) => Task.FromResult(_navigationManager.BaseUri);
     }
 }
 
