@@ -178,7 +178,7 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
     {
         try
         {
-            var shortcode = $"[Widget Type=\"Poll\" groupName=\"{section.GroupName}\" sectionName=\"{section.Name}\"]";
+            var shortcode = $"[Widget Type=\"Faq\" groupName=\"{section.GroupName}\" sectionName=\"{section.Name}\"]";
             
             // The browser clipboard API can refuse the write, for example without user permission;
             // any such failure is caught and shown through the shared error handler.
