@@ -1,5 +1,6 @@
 // The stand-in back-end's HTTP endpoints, which the host maps.
 using Microsoft.AspNetCore.Routing;
+using Stubs.Backend;
 
 namespace Stubs;
 
@@ -7,6 +8,7 @@ public static class StandInEndpoints
 {
     public static IEndpointRouteBuilder MapCmsKitStandInEndpoints(this IEndpointRouteBuilder endpoints)
     {
+        endpoints.MapNewsletterEndpoints();
         return endpoints;
     }
 }
