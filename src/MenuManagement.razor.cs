@@ -693,13 +693,12 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
     {
         foreach (var node in nodes)
         {
-            builder.OpenElement(32, "global::MudBlazor.MudTreeViewItem");
-            builder.AddAttribute(33, "T", "MenuItemTreeViewModel");
+            builder.OpenComponent<MudTreeViewItem<MenuItemTreeViewModel>>(32);
             builder.AddAttribute(34, "Value", node);
             builder.AddAttribute(35, "Expanded", node.IsExpanded);
-            builder.AddAttribute(36, "ExpandedChanged", new Action<bool>(expanded => node.IsExpanded = expanded));
+            builder.AddAttribute(36, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, expanded => node.IsExpanded = expanded));
             builder.AddAttribute(37, "CanExpand", node.HasChildren);
-            builder.OpenElement(38, "BodyContent");
+            builder.AddAttribute(38, "BodyContent", (RenderFragment<MudTreeViewItem<MenuItemTreeViewModel>>)(item => builder => {
             builder.OpenComponent<MudStack>(39);
             builder.AddComponentParameter(40, "Row", true);
             builder.AddComponentParameter(41, "AlignItems", AlignItems.Center);
@@ -750,15 +749,10 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
                 stack.CloseComponent();
             }));
             builder.CloseComponent();
-            builder.CloseElement();
+            }));
 
-            builder.OpenElement(73, "ChildContent");
-            if (node.HasChildren)
-            {
-                builder.AddContent(74, RenderMenuItems(node.Children));
-            }
-            builder.CloseElement();
-            builder.CloseElement();
+            builder.AddAttribute(73, "ChildContent", node.HasChildren ? RenderMenuItems(node.Children) : null);
+            builder.CloseComponent();
         }
     };
 
