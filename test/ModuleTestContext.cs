@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Bunit;
+using Bunit.Rendering;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.Extensions.Configuration;
@@ -47,7 +49,7 @@ public abstract class ModuleTestContext : BunitContext
     protected T Get<T>() => Services.GetRequiredService<T>();
 
     /// <summary>Renders the page inside MudBlazor's providers, as the host's layout does.</summary>
-    protected IRenderedComponent<TPage> RenderPage<TPage>(params (string Name, object Value)[] parameters) where TPage : IComponent
+    protected IRenderedComponent<ContainerFragment> RenderPage<TPage>(params (string Name, object Value)[] parameters) where TPage : IComponent
     {
         var root = Render(builder =>
         {
@@ -64,7 +66,20 @@ public abstract class ModuleTestContext : BunitContext
             }
             builder.CloseComponent();
         });
-        return root.FindComponent<TPage>();
+        return root;
+    }
+
+    /// <summary>Types into the text field whose label starts with <paramref name="label"/>.</summary>
+    protected static void Type(IRenderedComponent<IComponent> root, string label, string value)
+    {
+        root.FindComponents<MudTextField<string>>().First(f => f.Instance.Label?.StartsWith(label) == true)
+            .Find("input, textarea").Change(value);
+    }
+
+    /// <summary>Clicks the button (or menu item) whose text is <paramref name="text"/>.</summary>
+    protected static void Click(IRenderedComponent<IComponent> root, string text)
+    {
+        root.FindAll("button, .mud-menu-item").Last(b => b.TextContent.Trim() == text).Click();
     }
 
     private class SignedInUser : AuthenticationStateProvider
