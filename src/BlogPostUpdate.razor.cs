@@ -120,7 +120,7 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
             // before the first render.
             if (form != null)
             {
-                await form.ValidateAsync();
+                await form.Validate();
                 // An invalid form returns without uploading or saving anything.
                 if (!form.IsValid) return;
             }
@@ -239,15 +239,13 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
         builder.OpenComponent<MudFileUpload<IBrowserFile>>(19);
         builder.AddComponentParameter(20, "Accept", "image/*");
         builder.AddComponentParameter(21, "FilesChanged", EventCallback.Factory.Create<IBrowserFile>(this, OnCoverImageChangedAsync));
-        builder.AddAttribute(22, "ChildContent", (RenderFragment)(uploadBuilder =>
+        builder.AddAttribute(22, "ActivatorContent", (RenderFragment)(uploadBuilder =>
         {
-            uploadBuilder.OpenElement(23, "ActivatorContent");
             uploadBuilder.OpenComponent<MudButton>(24);
             uploadBuilder.AddComponentParameter(25, "Color", Color.Primary);
             uploadBuilder.AddComponentParameter(26, "StartIcon", CoverImageUploadIcon);
             uploadBuilder.AddAttribute(27, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(28, (string)L["CoverImage"])));
             uploadBuilder.CloseComponent();
-            uploadBuilder.CloseElement();
         }));
         builder.CloseComponent();
 
