@@ -52,7 +52,7 @@ public class PageCreate : CmsKitProMudBlazorComponentBase
             // created without client-side checks.
             if (CreatePageValidationsRef != null)
             {
-                await CreatePageValidationsRef.ValidateAsync();
+                await CreatePageValidationsRef.Validate();
 
                 // Stops here so an invalid form never reaches the service; the fields show their
                 // RequiredError texts.

@@ -72,7 +72,7 @@ public partial class PageUpdate
             // EditingPage is loaded; without a form the update is sent unvalidated.
             if (ModalManager!=null)
             {
-                await ModalManager.ValidateAsync();
+                await ModalManager.Validate();
                 if (!ModalManager.IsValid)
                 {
                     return;

@@ -8,6 +8,7 @@ public static class StandInEndpoints
 {
     public static IEndpointRouteBuilder MapCmsKitStandInEndpoints(this IEndpointRouteBuilder endpoints)
     {
+        endpoints.MapMediaEndpoints();
         endpoints.MapNewsletterEndpoints();
         return endpoints;
     }

@@ -26,7 +26,7 @@ namespace CmsKitAdmin.Tests;
 /// A bUnit context joined as the host joins the module: the stand-ins' registration, the module's
 /// start and a signed-in admin whose permissions come from the settings (all by default).
 /// </summary>
-public abstract class ModuleTestContext : BunitContext
+public abstract class ModuleTestContext : BunitContext, Xunit.IAsyncLifetime
 {
     protected ModuleTestContext(params string[] permissions)
     {
@@ -45,6 +45,11 @@ public abstract class ModuleTestContext : BunitContext
         GlobalFeatureManager.Instance.Modules.CmsKit().EnableAll();
         new CmsKitProAdminBlazorMudBlazorModule().ConfigureServices(new ServiceConfigurationContext(Services));
     }
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    // MudBlazor's services only dispose asynchronously.
+    Task Xunit.IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
 
     protected T Get<T>() => Services.GetRequiredService<T>();
 
@@ -76,10 +81,16 @@ public abstract class ModuleTestContext : BunitContext
             .Find("input, textarea").Change(value);
     }
 
+    protected static void OpenTab(IRenderedComponent<IComponent> root, string text)
+    {
+        root.InvokeAsync(() => root.FindAll(".mud-tab").First(t => t.TextContent.Trim() == text).Click());
+        root.WaitForAssertion(() => Xunit.Assert.Contains("mud-tab-active", root.FindAll(".mud-tab").First(t => t.TextContent.Trim() == text).ClassName));
+    }
+
     /// <summary>Clicks the button (or menu item) whose text is <paramref name="text"/>.</summary>
     protected static void Click(IRenderedComponent<IComponent> root, string text)
     {
-        root.FindAll("button, .mud-menu-item").Last(b => b.TextContent.Trim() == text).Click();
+        root.InvokeAsync(() => root.FindAll("button, .mud-menu-item").Last(b => b.TextContent.Trim() == text).Click());
     }
 
     private class SignedInUser : AuthenticationStateProvider

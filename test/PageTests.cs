@@ -25,12 +25,12 @@ public class PageTests : ModuleTestContext
         var root = RenderPage<PageManagement>();
         root.WaitForAssertion(() => Assert.Contains("About us", root.Markup));
 
-        root.Find("input").Change("cont");
+        root.Find("input").Input("cont");
         root.Find("input").KeyDown("Enter");
         root.WaitForAssertion(() => Assert.DoesNotContain("About us", root.Markup));
         Assert.Contains("Contact", root.Markup);
 
-        root.Find(".mud-menu button").Click();
+        root.InvokeAsync(() => root.Find(".mud-menu button").Click());
         Click(root, "Delete");
         root.WaitForAssertion(() => Assert.Contains("PageDeletionConfirmationMessage", root.Markup));
         Click(root, "Delete");
@@ -45,11 +45,11 @@ public class PageTests : ModuleTestContext
 
         Type(root, "Title", "Pricing");
         Type(root, "Slug", "pricing");
-        Type(root, "Content", "Our prices");
-        root.FindAll(".mud-tab").First(t => t.TextContent.Trim() == "Script").Click();
-        Type(root, "Script", "alert(1)");
-        root.FindAll(".mud-tab").First(t => t.TextContent.Trim() == "Style").Click();
-        Type(root, "Style", "h1{}");
+        root.Find("textarea").Change("Our prices");
+        OpenTab(root, "Script");
+        root.Find("textarea").Change("alert(1)");
+        OpenTab(root, "Style");
+        root.Find("textarea").Change("h1{}");
         Click(root, "Submit");
 
         root.WaitForAssertion(() => Assert.EndsWith("Cms/Pages", Services.GetRequiredService<NavigationManager>().Uri));

@@ -1,5 +1,5 @@
 // Stand-in for small framework pieces the module calls: dependency markers, GUID generation,
-// string extensions, the user-friendly exception and the object mapper (on Mapster).
+// string and collection extensions, the user-friendly exception and the object mapper (on Mapster).
 using System;
 using Mapster;
 
@@ -70,5 +70,23 @@ namespace System
         public static bool IsNullOrWhiteSpace(this string str) => string.IsNullOrWhiteSpace(str);
 
         public static bool IsNullOrEmpty(this string str) => string.IsNullOrEmpty(str);
+    }
+}
+
+namespace System.Collections.Generic
+{
+    public static class AbpCollectionExtensions
+    {
+        /// <summary>Removes every item that matches <paramref name="predicate"/> and returns them.</summary>
+        public static IList<T> RemoveAll<T>(this ICollection<T> source, Func<T, bool> predicate)
+        {
+            var items = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(source, predicate));
+            foreach (var item in items)
+            {
+                source.Remove(item);
+            }
+
+            return items;
+        }
     }
 }

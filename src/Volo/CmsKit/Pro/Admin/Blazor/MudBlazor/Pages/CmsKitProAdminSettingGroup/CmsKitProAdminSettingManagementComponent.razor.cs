@@ -53,8 +53,8 @@ public partial class CmsKitProAdminSettingManagementComponent
 
     protected virtual async Task UpdateContactSettingsAsync()
     {
-        // ValidateAsync must run first because it sets IsValid, which the check below reads.
-        await _form.ValidateAsync();
+        // Validate must run first because it sets IsValid, which the check below reads.
+        await _form.Validate();
         if (!_form.IsValid)
         {
             return;
