@@ -48,7 +48,12 @@ public partial class CommentDetail : CmsKitProMudBlazorComponentBase
     protected override async Task OnInitializedAsync()
     {
         HasDeletePermission = await AuthorizationService.IsGrantedAsync("CmsKit.Comments.Delete");
+    }
+
+    protected override async Task OnParametersSetAsync()
+    {
         await GetCommentAsync();
+        if (Table != null) await InvokeAsync(() => Table.ReloadServerData());
     }
     
     protected virtual async Task GetCommentAsync()
@@ -105,16 +110,11 @@ public partial class CommentDetail : CmsKitProMudBlazorComponentBase
         }
     }
 
-    protected virtual async Task OpenCommentDetailsAsync(CommentWithAuthorViewModel comment)
+    protected virtual Task OpenCommentDetailsAsync(CommentWithAuthorViewModel comment)
     {
-        // Switching in place keeps the same component and route value, so the header comment and
-        // the reply list must both be reloaded by hand.
-        Id = comment.Id;
-        await GetCommentAsync();
-        if (Table != null)
-        {
-            await InvokeAsync(() => Table.ReloadServerData());
-        }
+        // The same page with a new Id: OnParametersSetAsync reloads the comment and its replies.
+        NavigationManager.NavigateTo($"Cms/Comments/Details/{comment.Id}");
+        return Task.CompletedTask;
     }
 
     protected virtual async Task OpenDeleteDialogAsync(CommentWithAuthorViewModel comment)
