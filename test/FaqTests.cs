@@ -331,14 +331,11 @@ public class FaqTests : ModuleTestContext
     [Fact]
     public async Task Questions_header_names_the_section()
     {
-        // The stand-in localizer shows each key alone; this one also shows the arguments, so the
-        // section's name passed to the header can be seen.
-        Services.AddSingleton<IStringLocalizerFactory>(new ArgumentsShownLocalizer());
         var sectionId = await SectionWithQuestions();
 
         var root = RenderPage<FaqQuestionsManagement>(("SectionId", sectionId));
 
-        root.WaitForAssertion(() => Assert.Contains("ManageQuestion(Shipping)", root.Markup));
+        root.WaitForAssertion(() => Assert.Contains("Questions of Shipping", root.Markup));
     }
 
     [Fact]
@@ -465,20 +462,5 @@ public class FaqTests : ModuleTestContext
         Assert.Equal(new[] { "GroupName *", "Name *" }, root.FindComponents<MudTextField<string>>().Select(f => f.Instance.Label));
         Assert.NotNull(root.Find("[name=groupName]"));
         Assert.NotNull(root.Find("[name=sectionName]"));
-    }
-
-    /// <summary>A localizer that shows a key with its arguments, e.g. "ManageQuestion(Shipping)".</summary>
-    private sealed class ArgumentsShownLocalizer : IStringLocalizerFactory, IStringLocalizer
-    {
-        public IStringLocalizer Create(Type resourceSource) => this;
-
-        public IStringLocalizer Create(string baseName, string location) => this;
-
-        public LocalizedString this[string name] => new(name, name, true);
-
-        public LocalizedString this[string name, params object[] arguments] =>
-            new(name, $"{name}({string.Join(", ", arguments)})", true);
-
-        public IEnumerable<LocalizedString> GetAllStrings(bool includeParentCultures) => Array.Empty<LocalizedString>();
     }
 }
