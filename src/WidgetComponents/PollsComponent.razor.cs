@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using Volo.Abp;
+using Volo.Abp.Application.Dtos;
 using Volo.Abp.Application.Services;
 using Volo.CmsKit.Admin.Polls;
 
@@ -24,7 +25,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit.WidgetComponents
 
         protected virtual async Task GetPollListAsync()
         {
-            var result = await PollAdminAppService.GetListAsync(new GetPollListInput());
+            var result = await PollAdminAppService.GetListAsync(new GetPollListInput { MaxResultCount = LimitedResultRequestDto.MaxMaxResultCount });
             // Blank names are dropped because a null key would make ToDictionary throw. Two polls
             // sharing a name still throw. Replacing Model also clears any chosen Widget.
             Model = new PollsViewModel()
