@@ -19,8 +19,6 @@ public abstract class BlogTestBase : ModuleTestContext
     protected BlogTestBase(params string[] permissions)
         : base(permissions)
     {
-        // The test machines are shared and busy; one second is often too short for a render.
-        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
     }
 
     protected IBlogAdminAppService Blogs => Get<IBlogAdminAppService>();
@@ -240,7 +238,7 @@ public class BlogTests : BlogTestBase
         root.WaitForAssertion(() => Assert.Equal(2, root.FindAll("tbody tr").Count));
 
         RowAction(root, "Hello", "Delete");
-        root.WaitForAssertion(() => Assert.Contains("BlogPostDeletionConfirmationMessage", root.Markup));
+        root.WaitForAssertion(() => Assert.Contains("Delete the blog post Hello?", root.Markup));
         Assert.Equal(2, (await Posts.GetListAsync(new BlogPostGetListInput())).TotalCount);
         Click(root, "Delete");
 

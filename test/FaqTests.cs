@@ -294,7 +294,7 @@ public class FaqTests : ModuleTestContext
         var root = RenderPage<FaqManagement>();
 
         RowAction(root, "Shipping", "Delete");
-        root.WaitForAssertion(() => Assert.Contains("FaqDeletionConfirmationMessage", root.Markup));
+        root.WaitForAssertion(() => Assert.Contains("Delete Shipping?", root.Markup));
         Assert.Equal(2, Sections.GetListAsync(new FaqSectionListFilterDto()).Result.TotalCount);
         Click(root, "Delete");
 

@@ -161,7 +161,7 @@ public class MenusTests : ModuleTestContext
         var root = OpenMenus();
 
         Act(root, ".mud-treeview-item-content", "Contact", "Delete");
-        root.WaitForAssertion(() => Assert.Contains("MenuItemDeletionConfirmationMessage", root.Markup), Wait);
+        root.WaitForAssertion(() => Assert.Contains("Delete the menu item Contact?", root.Markup), Wait);
         Assert.Equal(2, StoredItems().Length);
         Click(root, "Delete");
 
@@ -256,7 +256,7 @@ public class MenusTests : ModuleTestContext
         root.WaitForAssertion(() => Assert.Equal(2, Rows(root).Length), Wait);
 
         Act(root, "tbody tr", "old", "Delete");
-        root.WaitForAssertion(() => Assert.Contains("TagDeletionConfirmationMessage", root.Markup), Wait);
+        root.WaitForAssertion(() => Assert.Contains("Delete the tag old?", root.Markup), Wait);
         Assert.Equal(2, StoredTags().Length);
         Click(root, "Delete");
 

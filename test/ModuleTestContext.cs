@@ -31,6 +31,8 @@ public abstract class ModuleTestContext : BunitContext, Xunit.IAsyncLifetime
     protected ModuleTestContext(params string[] permissions)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // A loaded machine renders a page's first dialog in more than bUnit's default second.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(10);
         var settings = new Dictionary<string, string>();
         for (var i = 0; i < permissions.Length; i++)
         {
@@ -90,6 +92,7 @@ public abstract class ModuleTestContext : BunitContext, Xunit.IAsyncLifetime
     /// <summary>Clicks the button (or menu item) whose text is <paramref name="text"/>.</summary>
     protected static void Click(IRenderedComponent<IComponent> root, string text)
     {
+        root.WaitForAssertion(() => Xunit.Assert.Contains(root.FindAll("button, .mud-menu-item"), b => b.TextContent.Trim() == text));
         root.InvokeAsync(() => root.FindAll("button, .mud-menu-item").Last(b => b.TextContent.Trim() == text).Click());
     }
 

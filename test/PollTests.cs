@@ -205,7 +205,7 @@ public class PollTests : ModuleTestContext
         var root = RenderPage<PollManagement>();
         RowMenu(root, "Busy poll", "ShowResults");
 
-        root.WaitForAssertion(() => Assert.Contains("VoteCount3", root.Find(".mud-dialog").TextContent));
+        root.WaitForAssertion(() => Assert.Contains("Votes: 3", root.Find(".mud-dialog").TextContent));
         var text = root.Find(".mud-dialog").TextContent;
         Assert.Contains("Red33% (1)", text);
         Assert.Contains("Green66% (2)", text);
