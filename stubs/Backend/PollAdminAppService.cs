@@ -34,27 +34,18 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
                             || Contains(p.Question, input.Filter)
                             || Contains(p.Name, input.Filter)
                             || Contains(p.Code, input.Filter))
-                .Select(p => new PollRow
-                {
-                    Id = p.Id,
-                    Question = p.Question,
-                    Name = p.Name,
-                    Code = p.Code,
-                    VoteCount = p.Options.Sum(o => o.VoteCount),
-                    CreationTime = p.CreationTime
-                })
                 .ToList();
 
             var page = rows
                 .SortBy(input.Sorting, "CreationTime DESC")
                 .PageBy(input.SkipCount, input.MaxResultCount)
-                .Select(r => new PollDto
+                .Select(p => new PollDto
                 {
-                    Id = r.Id,
-                    Question = r.Question,
-                    Name = r.Name,
-                    Code = r.Code,
-                    VoteCount = r.VoteCount
+                    Id = p.Id,
+                    Question = p.Question,
+                    Name = p.Name,
+                    Code = p.Code,
+                    VoteCount = p.VoteCount
                 })
                 .ToList();
 
@@ -95,9 +86,7 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
                 CreationTime = DateTime.Now,
                 AllowMultipleVote = input.AllowMultipleVote
             };
-            Apply(poll, input.Question, input.Name, input.Code, input.Widget, input.StartDate, input.EndDate,
-                input.ResultShowingEndDate, input.ShowVoteCount, input.ShowResultWithoutGivingVote, input.ShowHoursLeft,
-                input.PollOptions, input.ExtraProperties);
+            Apply(poll, input);
             _polls.Add(poll);
             return Task.FromResult(ToDetails(poll));
         }
@@ -111,9 +100,7 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
         {
             var poll = Find(id);
             CheckCodeIsFree(input.Code, id);
-            Apply(poll, input.Question, input.Name, input.Code, input.Widget, input.StartDate, input.EndDate,
-                input.ResultShowingEndDate, input.ShowVoteCount, input.ShowResultWithoutGivingVote, input.ShowHoursLeft,
-                input.PollOptions, input.ExtraProperties);
+            Apply(poll, input);
             return Task.FromResult(ToDetails(poll));
         }
     }
@@ -161,42 +148,10 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
             return;
         }
 
-        var polls = section.Deserialize<List<SeedPoll>>(new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+        var polls = section.Deserialize<List<PollRecord>>(new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
         lock (_polls)
         {
-            foreach (var item in polls ?? new List<SeedPoll>())
-            {
-                var poll = new PollRecord
-                {
-                    Id = item.Id ?? Guid.NewGuid(),
-                    Question = item.Question,
-                    Name = item.Name,
-                    Code = item.Code,
-                    Widget = item.Widget,
-                    StartDate = item.StartDate,
-                    EndDate = item.EndDate,
-                    ResultShowingEndDate = item.ResultShowingEndDate,
-                    AllowMultipleVote = item.AllowMultipleVote,
-                    ShowVoteCount = item.ShowVoteCount,
-                    ShowResultWithoutGivingVote = item.ShowResultWithoutGivingVote,
-                    ShowHoursLeft = item.ShowHoursLeft,
-                    CreationTime = item.CreationTime ?? item.StartDate
-                };
-                var order = 0;
-                foreach (var option in item.Options ?? new List<SeedOption>())
-                {
-                    order++;
-                    poll.Options.Add(new OptionRecord
-                    {
-                        Id = option.Id ?? Guid.NewGuid(),
-                        Text = option.Text,
-                        Order = option.Order ?? order,
-                        VoteCount = option.Votes
-                    });
-                }
-
-                _polls.Add(poll);
-            }
+            _polls.AddRange(polls);
         }
     }
 
@@ -218,25 +173,22 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
     /// Stores copies of what is sent. Options keep their votes when their id is sent again; options
     /// not sent any more are removed with their votes.
     /// </summary>
-    private static void Apply(PollRecord poll, string question, string name, string code, string widget,
-        DateTime startDate, DateTime? endDate, DateTime? resultShowingEndDate, bool showVoteCount,
-        bool showResultWithoutGivingVote, bool showHoursLeft, IEnumerable<PollOptionDto> options,
-        Dictionary<string, object> extraProperties)
+    private static void Apply(PollRecord poll, UpdatePollDto input)
     {
-        poll.Question = question;
-        poll.Name = name;
-        poll.Code = code;
-        poll.Widget = widget;
-        poll.StartDate = startDate;
-        poll.EndDate = endDate;
-        poll.ResultShowingEndDate = resultShowingEndDate;
-        poll.ShowVoteCount = showVoteCount;
-        poll.ShowResultWithoutGivingVote = showResultWithoutGivingVote;
-        poll.ShowHoursLeft = showHoursLeft;
-        poll.ExtraProperties = new Dictionary<string, object>(extraProperties ?? new Dictionary<string, object>());
+        poll.Question = input.Question;
+        poll.Name = input.Name;
+        poll.Code = input.Code;
+        poll.Widget = input.Widget;
+        poll.StartDate = input.StartDate;
+        poll.EndDate = input.EndDate;
+        poll.ResultShowingEndDate = input.ResultShowingEndDate;
+        poll.ShowVoteCount = input.ShowVoteCount;
+        poll.ShowResultWithoutGivingVote = input.ShowResultWithoutGivingVote;
+        poll.ShowHoursLeft = input.ShowHoursLeft;
+        poll.ExtraProperties = new Dictionary<string, object>(input.ExtraProperties);
 
         var kept = new List<OptionRecord>();
-        foreach (var option in options ?? Enumerable.Empty<PollOptionDto>())
+        foreach (var option in input.PollOptions ?? Enumerable.Empty<PollOptionDto>())
         {
             var existing = option.Id == Guid.Empty ? null : poll.Options.FirstOrDefault(o => o.Id == option.Id);
             kept.Add(new OptionRecord
@@ -301,6 +253,8 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
         public DateTime CreationTime { get; set; }
         public Dictionary<string, object> ExtraProperties { get; set; } = new();
         public List<OptionRecord> Options { get; set; } = new();
+
+        public int VoteCount => Options.Sum(o => o.VoteCount);
     }
 
     private class OptionRecord
@@ -309,42 +263,5 @@ public class PollAdminAppService : IPollAdminAppService, IStandInSeeded
         public string Text { get; set; }
         public int Order { get; set; }
         public int VoteCount { get; set; }
-    }
-
-    /// <summary>What the list sorts by: the row's columns and, by default, the newest first.</summary>
-    private class PollRow
-    {
-        public Guid Id { get; set; }
-        public string Question { get; set; }
-        public string Name { get; set; }
-        public string Code { get; set; }
-        public int VoteCount { get; set; }
-        public DateTime CreationTime { get; set; }
-    }
-
-    private class SeedPoll
-    {
-        public Guid? Id { get; set; }
-        public string Question { get; set; }
-        public string Name { get; set; }
-        public string Code { get; set; }
-        public string Widget { get; set; }
-        public DateTime StartDate { get; set; }
-        public DateTime? EndDate { get; set; }
-        public DateTime? ResultShowingEndDate { get; set; }
-        public DateTime? CreationTime { get; set; }
-        public bool AllowMultipleVote { get; set; }
-        public bool ShowVoteCount { get; set; }
-        public bool ShowResultWithoutGivingVote { get; set; }
-        public bool ShowHoursLeft { get; set; }
-        public List<SeedOption> Options { get; set; }
-    }
-
-    private class SeedOption
-    {
-        public Guid? Id { get; set; }
-        public string Text { get; set; }
-        public int? Order { get; set; }
-        public int Votes { get; set; }
     }
 }

@@ -79,31 +79,9 @@ public class PollWithDetailsDto : ExtensibleEntityDto<Guid>
     public Collection<PollOptionDto> PollOptions { get; set; } = new();
 }
 
-public class CreatePollDto : ExtensibleObject
+public class CreatePollDto : UpdatePollDto
 {
-    public string Question { get; set; }
-
-    public string Name { get; set; }
-
-    public string Code { get; set; }
-
-    public string Widget { get; set; }
-
-    public DateTime StartDate { get; set; }
-
-    public DateTime? EndDate { get; set; }
-
-    public DateTime? ResultShowingEndDate { get; set; }
-
     public bool AllowMultipleVote { get; set; }
-
-    public bool ShowVoteCount { get; set; }
-
-    public bool ShowResultWithoutGivingVote { get; set; }
-
-    public bool ShowHoursLeft { get; set; }
-
-    public Collection<PollOptionDto> PollOptions { get; set; } = new();
 }
 
 public class UpdatePollDto : ExtensibleObject
