@@ -1,12 +1,17 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Bunit;
 using Host.Components;
 using Host.Components.Layout;
+using Host.Components.Pages;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 using Volo.Abp.Authorization.Permissions;
 using Volo.Abp.GlobalFeatures;
 using Volo.CmsKit.Admin.Contact;
+using Volo.CmsKit.Admin.Polls;
 using Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKitProAdminSettingGroup;
 using Xunit;
 
@@ -21,8 +26,23 @@ public class HostTests : ModuleTestContext
 
         var links = menu.FindAll("a").Select(a => a.GetAttribute("href")).ToList();
         Assert.Equal(
-            new[] { "/Cms/Pages", "/Cms/Blogs", "/Cms/BlogPosts", "/Cms/Tags", "/Cms/Comments", "/Cms/Menus/Items", "/Cms/GlobalResources", "/Cms/Polls", "/CmsKit/Newsletters", "/Cms/Faqs", "/Cms/PageFeedbacks", "/Settings" },
+            new[] { "/Cms/Pages", "/Cms/Blogs", "/Cms/BlogPosts", "/Cms/Tags", "/Cms/Comments", "/Cms/Menus/Items", "/Cms/GlobalResources", "/Cms/Polls", "/CmsKit/Newsletters", "/Cms/Faqs", "/Cms/PageFeedbacks", "/Widgets", "/Settings" },
             links);
+    }
+
+    [Fact]
+    public async Task Widgets_page_shows_the_faq_and_poll_editors_under_their_type_names()
+    {
+        await Get<IPollAdminAppService>().CreateAsync(new CreatePollDto { Question = "Best day?", Name = "best-day", Code = "c1", StartDate = DateTime.Now });
+
+        var page = RenderPage<Widgets>();
+
+        Assert.Equal(new[] { "Faq", "Poll" }, page.FindAll("h6").Select(h => h.TextContent));
+        Assert.NotNull(page.Find("[name=groupName]"));
+        var picker = page.FindComponent<MudSelect<string>>();
+        page.InvokeAsync(() => picker.Instance.OpenMenu());
+        page.WaitForAssertion(() => page.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Trim() == "best-day").Click());
+        page.WaitForAssertion(() => Assert.Equal("c1", picker.Instance.Value));
     }
 
     [Fact]
