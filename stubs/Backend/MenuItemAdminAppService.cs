@@ -194,31 +194,9 @@ public class MenuItemAdminAppService : IMenuItemAdminAppService
         };
     }
 
-    private class StoredMenuItem : ExtensibleObject
+    private class StoredMenuItem : MenuItemCreateInput
     {
         public Guid Id { get; set; }
-
-        public Guid? ParentId { get; set; }
-
-        public string DisplayName { get; set; }
-
-        public bool IsActive { get; set; }
-
-        public string Url { get; set; }
-
-        public string Icon { get; set; }
-
-        public int Order { get; set; }
-
-        public string Target { get; set; }
-
-        public string ElementId { get; set; }
-
-        public string CssClass { get; set; }
-
-        public Guid? PageId { get; set; }
-
-        public string RequiredPermissionName { get; set; }
 
         public string ConcurrencyStamp { get; set; }
     }

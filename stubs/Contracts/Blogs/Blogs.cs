@@ -114,19 +114,9 @@ namespace Volo.CmsKit.Admin.Blogs
         public Guid? CoverImageMediaId { get; set; }
     }
 
-    public class CreateBlogPostDto
+    public class CreateBlogPostDto : UpdateBlogPostDto
     {
         public Guid BlogId { get; set; }
-
-        public string Title { get; set; }
-
-        public string Slug { get; set; }
-
-        public string ShortDescription { get; set; }
-
-        public string Content { get; set; }
-
-        public Guid? CoverImageMediaId { get; set; }
     }
 
     public class UpdateBlogPostDto
