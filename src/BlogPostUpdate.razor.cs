@@ -154,16 +154,13 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
             // tags untouched.
             await BlogPostAdminAppService.UpdateAsync(Id, BlogPost);
 
-            // A blank Tags string skips the tag call entirely.
-            if (!string.IsNullOrWhiteSpace(Tags))
+            // A blank Tags string sends an empty list, which removes every tag from the post.
+            await EntityTagAdminAppService.SetEntityTagsAsync(new EntityTagSetDto
             {
-                await EntityTagAdminAppService.SetEntityTagsAsync(new EntityTagSetDto
-                {
-                    EntityId = Id.ToString(),
-                    EntityType = "BlogPost",
-                    Tags = Tags.Split(",").Select(t => t.Trim()).Where(t => !string.IsNullOrEmpty(t)).ToList()
-                });
-            }
+                EntityId = Id.ToString(),
+                EntityType = "BlogPost",
+                Tags = (Tags ?? string.Empty).Split(",").Select(t => t.Trim()).Where(t => !string.IsNullOrEmpty(t)).ToList()
+            });
 
             // This runs only when every call above succeeded. On any exception the editor stays on
             // the page.

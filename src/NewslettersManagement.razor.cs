@@ -149,7 +149,7 @@ public class NewslettersManagement : CmsKitProMudBlazorComponentBase, IDisposabl
             // becomes a file download instead of a route inside the Blazor app. Only the
             // Preference and Source filters go into the export; the email filter does not.
             NavigationManager.NavigateTo(
-                $"{baseUrl}api/cms-kit-admin/newsletter/export-csv?token={downloadToken.Token}{culture}&Preference={(GetListInput.Preference == NewsletterSearchViewModel.NullSelectionValue ? null : GetListInput.Preference)}&Source={GetListInput.Source}", forceLoad: true);
+                $"{baseUrl}api/cms-kit-admin/newsletter/export-csv?token={downloadToken.Token}{culture}&Preference={System.Net.WebUtility.UrlEncode(GetListInput.Preference == NewsletterSearchViewModel.NullSelectionValue ? null : GetListInput.Preference)}&Source={System.Net.WebUtility.UrlEncode(GetListInput.Source)}", forceLoad: true);
         }
         catch (Exception exception)
         {

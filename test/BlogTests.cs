@@ -291,6 +291,10 @@ public class BlogTests : BlogTestBase
         await DisposeComponentsAsync();
         var reopened = RenderPage<BlogPostUpdate>(("Id", post.Id));
         reopened.WaitForAssertion(() => Assert.Contains(reopened.FindComponents<global::MudBlazor.MudTextField<string>>(), f => f.Instance.Label == "Tags" && f.Instance.Value == "new,more"));
+
+        Type(reopened, "Tags", "");
+        Click(reopened, "Submit");
+        reopened.WaitForAssertion(() => Assert.Empty(Get<ITagAppService>().GetAllRelatedTagsAsync("BlogPost", post.Id.ToString()).Result));
     }
 
     [Fact]
