@@ -21,7 +21,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
     [Route("/Cms/Blogs")]
     public class BlogManagement : CmsKitProMudBlazorComponentBase
     {
-        private const string MoreVertIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 8c1.1 0 2-.9 2-2s-.9-2-2-2-2 .9-2 2 .9 2 2 2zm0 2c-1.1 0-2 .9-2 2s.9 2 2 2 2-.9 2-2-.9-2-2-2zm0 6c-1.1 0-2 .9-2 2s.9 2 2 2 2-.9 2-2-.9-2-2-2z\"/>";
+        private const string MoreVertIcon = Icons.Material.Filled.MoreVert;
 
         private global::MudBlazor.MudTable<BlogDto> _table;
         private MudDialog _createDialog;

@@ -34,8 +34,8 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit;
 [Route("/Cms/Menus/Items")]
 public class MenuManagement : CmsKitProMudBlazorComponentBase
 {
-    private const string DefaultMenuItemIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M10 4H4c-1.1 0-1.99.9-1.99 2L2 18c0 1.1.9 2 2 2h16c1.1 0 2-.9 2-2V8c0-1.1-.9-2-2-2h-8l-2-2z\"/>";
-    private const string MenuItemActionsIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 8c1.1 0 2-.9 2-2s-.9-2-2-2-2 .9-2 2 .9 2 2 2zm0 2c-1.1 0-2 .9-2 2s.9 2 2 2 2-.9 2-2-.9-2-2-2zm0 6c-1.1 0-2 .9-2 2s.9 2 2 2 2-.9 2-2-.9-2-2-2z\"/>";
+    private const string DefaultMenuItemIcon = Icons.Material.Filled.Folder;
+    private const string MenuItemActionsIcon = Icons.Material.Filled.MoreVert;
 
     [Parameter]
     public string? Culture { get; set; }

@@ -20,8 +20,7 @@ public class PageCreate : CmsKitProMudBlazorComponentBase
     /// <summary>
     /// SVG path markup handed to MudIcon, which renders it inside its own svg element.
     /// </summary>
-    private const string InfoIcon =
-        "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M12 2C6.48 2 2 6.48 2 12s4.48 10 10 10 10-4.48 10-10S17.52 2 12 2zm1 15h-2v-6h2v6zm0-8h-2V7h2v2z\"/>";
+    private const string InfoIcon = Icons.Material.Filled.Info;
 
     /// <summary>
     /// Filled in by the reference capture in BuildForm; stays null until the form has rendered
