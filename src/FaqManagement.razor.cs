@@ -28,9 +28,9 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
     private MudDialog _createDialog;
     private MudDialog _editDialog;
     private MudDialog _deleteDialog;
-    private MudForm _form;
+    private MudForm _createForm;
     private MudForm _editForm;
-    private FaqSectionWithQuestionCountDto Entity;
+    private FaqSectionWithQuestionCountDto DeletingEntity;
     private string Filter;
     private Guid? GroupFilter;
 
@@ -304,7 +304,7 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
     protected virtual async Task OpenDeleteDialogAsync(FaqSectionWithQuestionCountDto entity)
     {
         // The chosen row is kept so the confirmation text and the delete call both refer to it.
-        Entity = entity;
+        DeletingEntity = entity;
         if (_deleteDialog != null)
         {
             await InvokeAsync(() =>
@@ -317,7 +317,7 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
     protected virtual async Task CloseDeleteDialogAsync()
     {
         // Clearing the entity on close makes a later confirm without a new selection a no-op.
-        Entity = null;
+        DeletingEntity = null;
         if (_deleteDialog != null)
         {
             await InvokeAsync(() =>
@@ -332,16 +332,16 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
     /// </summary>
     protected virtual async Task ConfirmDeleteAsync()
     {
-        if (Entity == null)
+        if (DeletingEntity == null)
         {
             return;
         }
 
         try
         {
-            await FaqSectionAdminAppService.DeleteAsync(Entity.Id);
-            // Closing the dialog clears Entity, so the id must be read before this call, which it
-            // is.
+            await FaqSectionAdminAppService.DeleteAsync(DeletingEntity.Id);
+            // Closing the dialog clears DeletingEntity, so the id must be read before this call,
+            // which it is.
             await CloseDeleteDialogAsync();
             if (_table != null)
             {
@@ -499,7 +499,7 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
                     foreach (var group in Groups)
                     {
                         select.OpenComponent<MudSelectItem<Guid?>>(3);
-                        select.AddComponentParameter(4, "Value", (Guid?)group.Id);
+                        select.AddComponentParameter(4, "Value", group.Id);
                         select.AddAttribute(5, "ChildContent", new RenderFragment(text => text.AddContent(0, group.Name)));
                         select.CloseComponent();
                     }
@@ -704,7 +704,7 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
                 form.AddComponentParameter(16, "ValueChanged", EventCallback.Factory.Create<int>(this, value => NewEntity.Order = value));
                 form.CloseComponent();
             }));
-            content.AddComponentReferenceCapture(2, value => _form = (MudForm)value);
+            content.AddComponentReferenceCapture(2, value => _createForm = (MudForm)value);
             content.CloseComponent();
         }));
         builder.AddAttribute(25, "DialogActions", new RenderFragment(actions =>
@@ -821,11 +821,11 @@ public class FaqManagement : CmsKitProMudBlazorComponentBase
         {
             // The message is only rendered when a row has been selected, since it needs the
             // section's name.
-            if (Entity != null)
+            if (DeletingEntity != null)
             {
                 content.OpenComponent<MudText>(0);
                 content.AddAttribute(1, "ChildContent", new RenderFragment(text =>
-                    text.AddContent(0, L["FaqDeletionConfirmationMessage", Entity.Name].Value)));
+                    text.AddContent(0, L["FaqDeletionConfirmationMessage", DeletingEntity.Name].Value)));
                 content.CloseComponent();
             }
         }));

@@ -78,11 +78,11 @@ public class NewslettersManagement : CmsKitProMudBlazorComponentBase, IDisposabl
         GetListInput.SkipCount = state.Page * state.PageSize;
         GetListInput.MaxResultCount = state.PageSize;
         
-        // The Preference select offers "empty_value" for its "-" entry; it is turned into null
+        // The Preference select offers NullSelectionValue for its "-" entry; it is turned into null
         // here so the request carries no preference filter. This also writes null back into
         // GetListInput, so the select shows no value after the reload, and a later CSV export
         // sends an empty Preference.
-        if (GetListInput.Preference == "empty_value")
+        if (GetListInput.Preference == NewsletterSearchViewModel.NullSelectionValue)
         {
             GetListInput.Preference = null;
         }
@@ -379,7 +379,7 @@ public class NewslettersManagement : CmsKitProMudBlazorComponentBase, IDisposabl
                 {
                     selectBuilder.OpenComponent<MudSelectItem<string>>(25);
                     // This is the "no filter" sentinel that ServerReload turns back into null.
-                    selectBuilder.AddComponentParameter(26, "Value", "empty_value");
+                    selectBuilder.AddComponentParameter(26, "Value", NewsletterSearchViewModel.NullSelectionValue);
                     selectBuilder.AddAttribute(27, "ChildContent", (RenderFragment)(optionBuilder => optionBuilder.AddContent(28, "-")));
                     selectBuilder.CloseComponent();
 
