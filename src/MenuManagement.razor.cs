@@ -54,7 +54,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
 
     protected ObservableCollection<MenuItemTreeViewModel> MenuTrees { get; set; } = new ObservableCollection<MenuItemTreeViewModel>();
     protected ListResultDto<MenuItemDto> MenuItems { get; set; } = new ListResultDto<MenuItemDto>();
-    protected new AbpMudBlazorMessageLocalizerHelper<CmsKitResource>? _localizerHelper;
+    protected AbpMudBlazorMessageLocalizerHelper<CmsKitResource>? _localizerHelper;
     protected bool IsPageFeatureEnabled { get; set; } = false;
 
     protected bool HasCreatePermission { get; set; } = false;
@@ -192,7 +192,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
         public string? ElementId { get; set; }
         public string? CssClass { get; set; }
         public string ConcurrencyStamp { get; set; } = string.Empty;
-        public Guid? PageId { get; set; } = default!;
+        public Guid? PageId { get; set; }
         public string PageTitle { get; set; } = default!;
         public string? RequiredPermissionName { get; set; }
     }
@@ -218,10 +218,10 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
         // here, so nesting of any depth is built in one pass without recursion. This only works
         // because each node object appears exactly once in MenuTrees and is shared between its
         // parent's Children list and the flat collection.
-        var lookup = MenuTrees.ToLookup(cat => cat.ParentId);
-        foreach (var rootCategory in MenuTrees)
+        var lookup = MenuTrees.ToLookup(item => item.ParentId);
+        foreach (var menuItem in MenuTrees)
         {
-            rootCategory.Children = lookup[rootCategory.Id].ToList();
+            menuItem.Children = lookup[menuItem.Id].ToList();
         }
 
         // Runs after the children are wired; the nested nodes stay reachable through their
@@ -344,9 +344,9 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
             }
             else
             {
-                foreach (var rootCategory in MenuTrees)
+                foreach (var rootMenuItem in MenuTrees)
                 {
-                    if (rootCategory.AddChild(menuItem))
+                    if (rootMenuItem.AddChild(menuItem))
                     {
                         break;
                     }
@@ -412,9 +412,9 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
 
             // Only the first root whose subtree contains the item is updated; ids are expected to
             // be unique across the tree.
-            foreach (var rootCategory in MenuTrees)
+            foreach (var rootMenuItem in MenuTrees)
             {
-                if (rootCategory.Update(menuItem))
+                if (rootMenuItem.Update(menuItem))
                 {
                     break;
                 }
@@ -433,7 +433,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
     /// Only remembers the node and opens the confirmation; nothing is deleted until
     /// ConfirmDeleteMenuItemAsync.
     /// </summary>
-    protected virtual async Task DeleteMenuItemAsync(MenuItemTreeViewModel menuItem)
+    protected virtual async Task OpenDeleteDialogAsync(MenuItemTreeViewModel menuItem)
     {
         DeletingMenuItem = menuItem;
         if (DeleteDialog != null)
@@ -462,9 +462,9 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
             }
             else
             {
-                foreach (var rootCategory in MenuTrees)
+                foreach (var rootMenuItem in MenuTrees)
                 {
-                    if (rootCategory.RemoveMenuItem(DeletingMenuItem))
+                    if (rootMenuItem.RemoveMenuItem(DeletingMenuItem))
                     {
                         break;
                     }
@@ -698,12 +698,12 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
             builder.AddAttribute(35, "Expanded", node.IsExpanded);
             builder.AddAttribute(36, "ExpandedChanged", EventCallback.Factory.Create<bool>(this, expanded => node.IsExpanded = expanded));
             builder.AddAttribute(37, "CanExpand", node.HasChildren);
-            builder.AddAttribute(38, "BodyContent", (RenderFragment<MudTreeViewItem<MenuItemTreeViewModel>>)(item => builder => {
-            builder.OpenComponent<MudStack>(39);
-            builder.AddComponentParameter(40, "Row", true);
-            builder.AddComponentParameter(41, "AlignItems", AlignItems.Center);
-            builder.AddComponentParameter(42, "Class", "flex-grow-1");
-            builder.AddAttribute(43, "ChildContent", (RenderFragment)(stack =>
+            builder.AddAttribute(38, "BodyContent", (RenderFragment<MudTreeViewItem<MenuItemTreeViewModel>>)(item => body => {
+            body.OpenComponent<MudStack>(39);
+            body.AddComponentParameter(40, "Row", true);
+            body.AddComponentParameter(41, "AlignItems", AlignItems.Center);
+            body.AddComponentParameter(42, "Class", "flex-grow-1");
+            body.AddAttribute(43, "ChildContent", (RenderFragment)(stack =>
             {
                 stack.OpenComponent<MudIcon>(44);
                 stack.AddComponentParameter(45, "Icon", node.Icon.IsNullOrWhiteSpace() ? DefaultMenuItemIcon : node.Icon);
@@ -741,14 +741,14 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
                     if (HasDeletePermission)
                     {
                         menu.OpenComponent<MudMenuItem>(68);
-                        menu.AddComponentParameter(69, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => DeleteMenuItemAsync(node)));
+                        menu.AddComponentParameter(69, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OpenDeleteDialogAsync(node)));
                         menu.AddAttribute(70, "ChildContent", (RenderFragment)(text => text.AddContent(71, L["Delete"].Value)));
                         menu.CloseComponent();
                     }
                 }));
                 stack.CloseComponent();
             }));
-            builder.CloseComponent();
+            body.CloseComponent();
             }));
 
             builder.AddAttribute(73, "ChildContent", node.HasChildren ? RenderMenuItems(node.Children) : null);
@@ -805,7 +805,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
                         foreach (var page in Pages)
                         {
                             select.OpenComponent<MudSelectItem<Guid?>>(116);
-                            select.AddComponentParameter(117, "Value", (Guid?)page.Id);
+                            select.AddComponentParameter(117, "Value", page.Id);
                             select.AddAttribute(118, "ChildContent", (RenderFragment)(text => text.AddContent(119, page.Title)));
                             select.CloseComponent();
                         }
@@ -845,7 +845,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
 
         builder.OpenComponent<MudCheckBox<bool>>(140);
         builder.AddComponentParameter(141, "Color", Color.Primary);
-        builder.AddComponentParameter(142, "UncheckedColor", (Color?)Color.Default);
+        builder.AddComponentParameter(142, "UncheckedColor", Color.Default);
         builder.AddComponentParameter(143, "Label", L["Active"].Value);
         builder.AddComponentParameter(144, "Value", NewMenuItem.IsActive);
         builder.AddComponentParameter(145, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => NewMenuItem.IsActive = value));
@@ -933,7 +933,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
                         foreach (var page in Pages)
                         {
                             select.OpenComponent<MudSelectItem<Guid?>>(230);
-                            select.AddComponentParameter(231, "Value", (Guid?)page.Id);
+                            select.AddComponentParameter(231, "Value", page.Id);
                             select.AddAttribute(232, "ChildContent", (RenderFragment)(text => text.AddContent(233, page.Title)));
                             select.CloseComponent();
                         }
@@ -973,7 +973,7 @@ public class MenuManagement : CmsKitProMudBlazorComponentBase
 
         builder.OpenComponent<MudCheckBox<bool>>(254);
         builder.AddComponentParameter(255, "Color", Color.Primary);
-        builder.AddComponentParameter(256, "UncheckedColor", (Color?)Color.Default);
+        builder.AddComponentParameter(256, "UncheckedColor", Color.Default);
         builder.AddComponentParameter(257, "Label", L["Active"].Value);
         builder.AddComponentParameter(258, "Value", EditingMenuItem.IsActive);
         builder.AddComponentParameter(259, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => EditingMenuItem.IsActive = value));
