@@ -48,7 +48,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 	protected bool HasDeletePermission { get; set; }
 	protected bool HasSettingsPermission { get; set; }
 
-    private MudTable<PageFeedbackDto> DataGridRef;
+    private MudTable<PageFeedbackDto> Table;
     private MudDialog EditDialog;
     private MudDialog ViewDialog;
     private MudDialog DeleteDialog;
@@ -93,11 +93,11 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 		GetListInput.MaxResultCount = state.PageSize;
 		GetListInput.Sorting = GetSorting(state);
 
-		var pageFeedback = await PageFeedbackAdminAppService.GetListAsync(GetListInput);
+		var result = await PageFeedbackAdminAppService.GetListAsync(GetListInput);
 		return new TableData<PageFeedbackDto>
 		{
-			TotalItems = (int)pageFeedback.TotalCount,
-			Items = pageFeedback.Items,
+			TotalItems = (int)result.TotalCount,
+			Items = result.Items,
 		};
 	}
 
@@ -106,14 +106,14 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 	/// the label plus " DESC" for descending, and null when no column or direction is set so the
 	/// service keeps its own order.
 	/// </summary>
-	private static string GetSorting(TableState input)
+	private static string GetSorting(TableState state)
 	{
-		if (string.IsNullOrWhiteSpace(input.SortLabel) || input.SortDirection == SortDirection.None)
+		if (string.IsNullOrWhiteSpace(state.SortLabel) || state.SortDirection == SortDirection.None)
 		{
 			return null;
 		}
 
-		return input.SortDirection == SortDirection.Descending ? $"{input.SortLabel} DESC" : input.SortLabel;
+		return state.SortDirection == SortDirection.Descending ? $"{state.SortLabel} DESC" : state.SortLabel;
 	}
 
 	/// <summary>
@@ -122,9 +122,9 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 	/// </summary>
 	protected virtual async Task SearchPageFeedbacksAsync()
 	{
-		if (DataGridRef != null)
+		if (Table != null)
 		{
-			await InvokeAsync(() => DataGridRef.ReloadServerData());
+			await InvokeAsync(() => Table.ReloadServerData());
 		}
 	}
 
@@ -183,9 +183,9 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 			await PageFeedbackAdminAppService.UpdateAsync(SelectedPageFeedbackDto.Id, input);
 			await CloseEditDialogAsync();
 
-			if (DataGridRef != null)
+			if (Table != null)
 			{
-				await InvokeAsync(() => DataGridRef.ReloadServerData());
+				await InvokeAsync(() => Table.ReloadServerData());
 			}
 		}
 		catch (Exception ex)
@@ -260,9 +260,9 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 			// read after it.
 			await CloseDeleteDialogAsync();
 
-			if (DataGridRef != null)
+			if (Table != null)
 			{
-				await InvokeAsync(() => DataGridRef.ReloadServerData());
+				await InvokeAsync(() => Table.ReloadServerData());
 			}
 		}
 		catch (Exception ex)
@@ -281,16 +281,16 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
 		{
 			SettingDtos.Clear();
 
-			var settingDtos = ObjectMapper.Map<List<PageFeedbackSettingDto>, List<UpdatePageFeedbackSettingDto>>(await PageFeedbackAdminAppService.GetSettingsAsync());
+			var storedSettings = ObjectMapper.Map<List<PageFeedbackSettingDto>, List<UpdatePageFeedbackSettingDto>>(await PageFeedbackAdminAppService.GetSettingsAsync());
 			// The setting with a null EntityType is the default fallback; when none is stored yet
 			// an empty one is created so the dialog can still edit it.
-			DefaultSetting = settingDtos.FirstOrDefault(x => x.EntityType == null) ?? new UpdatePageFeedbackSettingDto();
+			DefaultSetting = storedSettings.FirstOrDefault(x => x.EntityType == null) ?? new UpdatePageFeedbackSettingDto();
 
 			// One row per known entity type, in EntityTypes order, using a blank setting where
 			// nothing is stored. Stored settings for types not in EntityTypes are not shown.
 			foreach (var entityType in EntityTypes)
 			{
-				SettingDtos.Add(settingDtos.FirstOrDefault(x => x.EntityType == entityType) ?? new UpdatePageFeedbackSettingDto { EntityType = entityType });
+				SettingDtos.Add(storedSettings.FirstOrDefault(x => x.EntityType == entityType) ?? new UpdatePageFeedbackSettingDto { EntityType = entityType });
 			}
 
 			if (SettingsDialog != null)
@@ -351,7 +351,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
         {
             builder.OpenComponent<MudStack>(4);
             builder.AddComponentParameter(5, "Row", true);
-            builder.AddComponentParameter(6, "Justify", (Justify?)Justify.FlexEnd);
+            builder.AddComponentParameter(6, "Justify", Justify.FlexEnd);
             builder.AddComponentParameter(7, "Class", "mt-4 mb-2");
             builder.AddAttribute(8, "ChildContent", (RenderFragment)(stack =>
             {
@@ -526,7 +526,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
             pager.CloseComponent();
         }));
         // Captures the table so search, update and delete can ask it to reload its server data.
-        builder.AddComponentReferenceCapture(9, reference => DataGridRef = (MudTable<PageFeedbackDto>)reference);
+        builder.AddComponentReferenceCapture(9, reference => Table = (MudTable<PageFeedbackDto>)reference);
         builder.CloseComponent();
     }
 
@@ -541,7 +541,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
             cell.OpenComponent<MudMenu>(0);
             cell.AddComponentParameter(1, "Icon", MoreVertIcon);
             cell.AddComponentParameter(2, "Dense", true);
-            cell.AddComponentParameter(3, "AnchorOrigin", (Origin?)Origin.BottomLeft);
+            cell.AddComponentParameter(3, "AnchorOrigin", Origin.BottomLeft);
             cell.AddAttribute(4, "ChildContent", (RenderFragment)(menu =>
             {
                 AddMenuItem(menu, L["View"], () => OpenViewDialogAsync(context.Id));
@@ -630,7 +630,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
         builder.OpenRegion(sequence);
         builder.OpenComponent<MudDialog>(0);
         // Focus goes to the first child on open, so keyboard users start in the dialog content.
-        builder.AddComponentParameter(1, "DefaultFocus", (DefaultFocus?)DefaultFocus.FirstChild);
+        builder.AddComponentParameter(1, "DefaultFocus", DefaultFocus.FirstChild);
         builder.AddComponentParameter(2, "Options", options);
         builder.AddAttribute(3, "TitleContent", (RenderFragment)(titleBuilder =>
         {
@@ -661,7 +661,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
         // context.
         builder.OpenComponent<MudCheckBox<bool>>(10);
         builder.AddComponentParameter(11, "Color", Color.Primary);
-        builder.AddComponentParameter(12, "UncheckedColor", (Color?)Color.Default);
+        builder.AddComponentParameter(12, "UncheckedColor", Color.Default);
         builder.AddComponentParameter(13, "Label", L["IsHandled"].Value);
         builder.AddComponentParameter(14, "Value", SelectedPageFeedbackDto.IsHandled);
         builder.AddComponentParameter(15, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => SelectedPageFeedbackDto.IsHandled = value));
@@ -828,7 +828,7 @@ public class PageFeedbacksManagement : CmsKitProMudBlazorComponentBase
     {
         builder.OpenComponent<MudCheckBox<bool>>(0);
         builder.AddComponentParameter(1, "Color", Color.Primary);
-        builder.AddComponentParameter(2, "UncheckedColor", (Color?)Color.Default);
+        builder.AddComponentParameter(2, "UncheckedColor", Color.Default);
         builder.AddComponentParameter(3, "Value", value);
         builder.AddComponentParameter(4, "Label", label);
         builder.AddComponentParameter(5, "Disabled", true);
