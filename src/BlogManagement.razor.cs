@@ -23,7 +23,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
     {
         private const string MoreVertIcon = Icons.Material.Filled.MoreVert;
 
-        private global::MudBlazor.MudTable<BlogDto> _table;
+        private MudTable<BlogDto> _table;
         private MudDialog _createDialog;
         private MudDialog _editDialog;
         private MudDialog _featureDialog;
@@ -429,7 +429,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                 // reserve four slots (n to n+3) and text fields six (n to n+5), which is why some
                 // numbers are skipped.
                 builder.OpenComponent<MudDialog>(71);
-                builder.AddComponentParameter(72, "DefaultFocus", (DefaultFocus?)DefaultFocus.FirstChild);
+                builder.AddComponentParameter(72, "DefaultFocus", DefaultFocus.FirstChild);
                 builder.AddComponentParameter(73, "Options", new DialogOptions
                 {
                     BackdropClick = false,
@@ -471,7 +471,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
             if (HasUpdatePermission)
             {
                 builder.OpenComponent<MudDialog>(109);
-                builder.AddComponentParameter(110, "DefaultFocus", (DefaultFocus?)DefaultFocus.FirstChild);
+                builder.AddComponentParameter(110, "DefaultFocus", DefaultFocus.FirstChild);
                 builder.AddComponentParameter(111, "Options", new DialogOptions
                 {
                     BackdropClick = false,
@@ -513,7 +513,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
             if (HasFeaturePermission)
             {
                 builder.OpenComponent<MudDialog>(147);
-                builder.AddComponentParameter(148, "DefaultFocus", (DefaultFocus?)DefaultFocus.FirstChild);
+                builder.AddComponentParameter(148, "DefaultFocus", DefaultFocus.FirstChild);
                 builder.AddComponentParameter(149, "Options", new DialogOptions
                 {
                     BackdropClick = false,
@@ -544,7 +544,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
             if (HasDeletePermission)
             {
                 builder.OpenComponent<MudDialog>(185);
-                builder.AddComponentParameter(186, "DefaultFocus", (DefaultFocus?)DefaultFocus.FirstChild);
+                builder.AddComponentParameter(186, "DefaultFocus", DefaultFocus.FirstChild);
                 // Unlike the other dialogs, this one does not set CloseOnEscapeKey or FullWidth.
                 builder.AddComponentParameter(187, "Options", new DialogOptions
                 {
@@ -611,7 +611,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
 
         private void BuildTable(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<global::MudBlazor.MudTable<BlogDto>>(16);
+            builder.OpenComponent<MudTable<BlogDto>>(16);
             // MudTable calls ServerReload for every page, sort or size change, and for
             // ReloadServerData.
             builder.AddComponentParameter(17, "ServerData", new Func<TableState, CancellationToken, Task<TableData<BlogDto>>>(ServerReload));
@@ -651,7 +651,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                 pagerBuilder.OpenComponent<MudTablePager>(69);
                 pagerBuilder.CloseComponent();
             }));
-            builder.AddComponentReferenceCapture(70, table => _table = (global::MudBlazor.MudTable<BlogDto>)table);
+            builder.AddComponentReferenceCapture(70, table => _table = (MudTable<BlogDto>)table);
             builder.CloseComponent();
         }
 
@@ -665,7 +665,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                     tdBuilder.OpenComponent<MudMenu>(43);
                     tdBuilder.AddComponentParameter(44, "Icon", MoreVertIcon);
                     tdBuilder.AddComponentParameter(45, "Dense", true);
-                    tdBuilder.AddComponentParameter(46, "AnchorOrigin", (Origin?)Origin.BottomLeft);
+                    tdBuilder.AddComponentParameter(46, "AnchorOrigin", Origin.BottomLeft);
                     tdBuilder.AddAttribute(47, "ChildContent", (RenderFragment)(menuBuilder =>
                     {
                         if (HasFeaturePermission)
@@ -722,7 +722,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                 {
                     builder.OpenComponent<MudCheckBox<bool>>(156);
                     builder.AddComponentParameter(157, "Color", Color.Primary);
-                    builder.AddComponentParameter(158, "UncheckedColor", (Color?)Color.Default);
+                    builder.AddComponentParameter(158, "UncheckedColor", Color.Default);
                     builder.AddComponentParameter(159, "Label", L[item.FeatureName].Value);
                     builder.AddComponentParameter(160, "Value", item.IsEnabled);
                     builder.AddComponentParameter(161, "ValueChanged", EventCallback.Factory.Create<bool>(this, value => item.IsEnabled = value));
@@ -738,7 +738,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                         // that explains why, and it stays visible without being editable.
                         tooltipBuilder.OpenComponent<MudCheckBox<bool>>(165);
                         tooltipBuilder.AddComponentParameter(166, "Color", Color.Primary);
-                        tooltipBuilder.AddComponentParameter(167, "UncheckedColor", (Color?)Color.Default);
+                        tooltipBuilder.AddComponentParameter(167, "UncheckedColor", Color.Default);
                         tooltipBuilder.AddComponentParameter(168, "Disabled", true);
                         tooltipBuilder.AddComponentParameter(169, "Label", L[item.FeatureName].Value);
                         tooltipBuilder.AddComponentParameter(170, "Value", item.IsEnabled);
@@ -808,7 +808,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                         foreach (var blog in DeletingBlog.OtherBlogs)
                         {
                             selectBuilder.OpenComponent<MudSelectItem<Guid?>>(223);
-                            selectBuilder.AddComponentParameter(224, "Value", (Guid?)blog.Id);
+                            selectBuilder.AddComponentParameter(224, "Value", blog.Id);
                             selectBuilder.AddAttribute(225, "ChildContent", (RenderFragment)(itemBuilder => itemBuilder.AddContent(226, blog.Name)));
                             selectBuilder.CloseComponent();
                         }
