@@ -94,12 +94,12 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
     /// <summary>
     /// Picking another file replaces the previous choice. Only the last file picked is uploaded.
     /// </summary>
-    protected virtual void OnCoverImageChangedAsync(IBrowserFile file)
+    protected virtual void OnCoverImageChanged(IBrowserFile file)
     {
         CoverImage = file;
     }
 
-    protected virtual void RemoveCoverImageAsync()
+    protected virtual void RemoveCoverImage()
     {
         if (BlogPost is not null)
         {
@@ -146,7 +146,7 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
                 // post. If the post update then fails, the media already exists.
                 var uploadedMedia = await MediaDescriptorAdminAppService.CreateAsync("BlogPost", mediaInput);
                 // This overrides any earlier removal or existing id. A picked file always wins
-                // over RemoveCoverImageAsync.
+                // over RemoveCoverImage.
                 BlogPost.CoverImageMediaId = uploadedMedia.Id;
             }
 
@@ -226,7 +226,7 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
             builder.OpenComponent<MudButton>(13);
             builder.AddComponentParameter(14, "Variant", Variant.Text);
             builder.AddComponentParameter(15, "Color", Color.Primary);
-            builder.AddComponentParameter(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, RemoveCoverImageAsync));
+            builder.AddComponentParameter(16, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, RemoveCoverImage));
             builder.AddAttribute(17, "ChildContent", (RenderFragment)(textBuilder => textBuilder.AddContent(18, (string)L["RemoveCoverImage"])));
             builder.CloseComponent();
             builder.CloseElement();
@@ -235,7 +235,7 @@ public class BlogPostUpdate : CmsKitProMudBlazorComponentBase
         // A picked file is only held in CoverImage. It is uploaded on submit.
         builder.OpenComponent<MudFileUpload<IBrowserFile>>(19);
         builder.AddComponentParameter(20, "Accept", "image/*");
-        builder.AddComponentParameter(21, "FilesChanged", EventCallback.Factory.Create<IBrowserFile>(this, OnCoverImageChangedAsync));
+        builder.AddComponentParameter(21, "FilesChanged", EventCallback.Factory.Create<IBrowserFile>(this, OnCoverImageChanged));
         builder.AddAttribute(22, "ActivatorContent", (RenderFragment)(uploadBuilder =>
         {
             uploadBuilder.OpenComponent<MudButton>(24);
