@@ -9,7 +9,6 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.AspNetCore.Components.Web.Theming.MudBlazor.Layout;
 using Volo.CmsKit.Admin.Blogs;
 using Volo.CmsKit.Blogs;
-using IBlogPostAdminAppService = Volo.CmsKit.Admin.Blogs.IBlogPostAdminAppService;
 
 namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit;
 
@@ -67,7 +66,7 @@ public partial class BlogPostManagement : CmsKitProMudBlazorComponentBase
 
     private async Task<TableData<BlogPostListDto>> ServerReload(TableState state, CancellationToken ct)
     {
-        var filter = new Volo.CmsKit.Admin.Blogs.BlogPostGetListInput
+        var input = new BlogPostGetListInput
         {
             Filter = _filter,
             Status = _status,
@@ -78,7 +77,7 @@ public partial class BlogPostManagement : CmsKitProMudBlazorComponentBase
                 : state.SortLabel + (state.SortDirection == SortDirection.Descending ? " DESC" : null)
         };
 
-        var posts = await AppService.GetListAsync(filter);
+        var posts = await AppService.GetListAsync(input);
 
         return new TableData<BlogPostListDto>()
         {
@@ -113,12 +112,12 @@ public partial class BlogPostManagement : CmsKitProMudBlazorComponentBase
         await SearchAsync();
     }
 
-    protected virtual void OpenCreatePageAsync()
+    protected virtual void OpenCreatePage()
     {
         NavigationManager.NavigateTo("Cms/BlogPosts/Create");
     }
 
-    protected virtual void OpenEditPageAsync(BlogPostListDto blogPost)
+    protected virtual void OpenEditPage(BlogPostListDto blogPost)
     {
         NavigationManager.NavigateTo($"Cms/BlogPosts/Update/{blogPost.Id}");
     }
