@@ -5,21 +5,22 @@ using Volo.Abp.Application.Dtos;
 using Volo.Abp.AspNetCore.Components.Web.Theming.MudBlazor.Layout;
 using Volo.CmsKit.Admin.Pages;
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 
 namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
 {
-    [Microsoft.AspNetCore.Authorization.Authorize("CmsKit.Pages")]
+    [Authorize("CmsKit.Pages")]
     public partial class PageManagement
     {
-        [Microsoft.AspNetCore.Components.Parameter]
+        [Parameter]
         public string Culture { get; set; }
 
-        [Microsoft.AspNetCore.Components.Inject]
+        [Inject]
         protected IPageAdminAppService PageAdminAppService { get; set; }
 
-        [Microsoft.AspNetCore.Components.Inject]
-        protected Microsoft.AspNetCore.Components.NavigationManager NavigationManager { get; set; }
+        [Inject]
+        protected NavigationManager NavigationManager { get; set; }
         
         protected bool HasCreatePermission { get; set; }
         protected bool HasUpdatePermission { get; set; }
@@ -46,7 +47,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                 Filter = _filter,
                 SkipCount = state.Page * state.PageSize,
                 MaxResultCount = state.PageSize,
-                Sorting = ParseSorting(state)
+                Sorting = GetSorting(state)
             };
 
             var result = await PageAdminAppService.GetListAsync(input);
@@ -63,7 +64,7 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
         /// descending, null when no column or direction is set so the service applies its own
         /// order.
         /// </summary>
-        private static string ParseSorting(TableState state)
+        private static string GetSorting(TableState state)
         {
             if (string.IsNullOrWhiteSpace(state.SortLabel) || state.SortDirection == SortDirection.None)
             {
@@ -79,9 +80,9 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
         {
             // The table reference is only set after the first render, so a search before then does
             // nothing.
-            if (_page != null)
+            if (_table != null)
             {
-                await InvokeAsync(_page.ReloadServerData);
+                await InvokeAsync(_table.ReloadServerData);
             }
         }
 
@@ -113,9 +114,9 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
 
             // The dialog exists only when delete permission was granted, so its reference can be
             // null.
-            if (_dialog != null)
+            if (_deleteDialog != null)
             {
-                await InvokeAsync(() => _dialog.ShowAsync());
+                await InvokeAsync(() => _deleteDialog.ShowAsync());
             }
         }
 
@@ -123,9 +124,9 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
         {
             _pageToDelete = null;
 
-            if (_dialog != null)
+            if (_deleteDialog != null)
             {
-                await InvokeAsync(() => _dialog.CloseAsync());
+                await InvokeAsync(() => _deleteDialog.CloseAsync());
             }
         }
 
@@ -145,9 +146,9 @@ namespace Volo.CmsKit.Pro.Admin.Blazor.MudBlazor.Pages.CmsKit
                 // id.
                 await CloseDeleteDialogAsync();
 
-                if (_page != null)
+                if (_table != null)
                 {
-                    await InvokeAsync(_page.ReloadServerData);
+                    await InvokeAsync(_table.ReloadServerData);
                 }
             }
             catch (Exception ex)
