@@ -43,7 +43,7 @@ public partial class FaqQuestionsManagement
 
     protected Guid EditingEntityId { get; set; }
 
-    private MudTable<FaqQuestionDto> MudTable;
+    private MudTable<FaqQuestionDto> Table;
 
     private MudDialog CreateModal;
 
@@ -55,7 +55,7 @@ public partial class FaqQuestionsManagement
 
     private MudForm EditForm;
 
-    private FaqQuestionDto DeleteEntityId;
+    private FaqQuestionDto DeletingEntity;
 
     protected override async Task OnInitializedAsync()
     {
@@ -72,7 +72,7 @@ public partial class FaqQuestionsManagement
         HasDeletePermission = await AuthorizationService.IsGrantedAsync("CmsKit.Faq.Delete");
     }
 
-    protected virtual void GoBackAsync()
+    protected virtual void GoBack()
     {
         // Navigates to the section list with a relative path.
         NavigationManager.NavigateTo("Cms/Faqs");
@@ -85,7 +85,7 @@ public partial class FaqQuestionsManagement
             SectionId = SectionId,
             SkipCount = state.Page * state.PageSize,
             MaxResultCount = state.PageSize,
-            Sorting = SortObjectToSortList(state)
+            Sorting = GetSorting(state)
         };
 
         var result = await FaqQuestionAdminAppService.GetListAsync(input);
@@ -100,7 +100,7 @@ public partial class FaqQuestionsManagement
     /// Builds the sorting string from the table state, for example "Title DESC", or "Order" when
     /// ascending.
     /// </summary>
-    private static string SortObjectToSortList(TableState state)
+    private static string GetSorting(TableState state)
     {
         string sort = null;
         if (!(string.IsNullOrWhiteSpace(state.SortLabel) || state.SortDirection == SortDirection.None))
@@ -123,10 +123,10 @@ public partial class FaqQuestionsManagement
             await Notify.Success(L["SuccessfullyMovedUp"]);
             // The table reference is set only after the first render, so the reload is skipped
             // until it exists.
-            if (MudTable != null)
+            if (Table != null)
             {
                 // Reloads from the server so the new order numbers are shown.
-                await InvokeAsync(() => MudTable.ReloadServerData());
+                await InvokeAsync(() => Table.ReloadServerData());
             }
         }
         catch (Exception ex)
@@ -141,9 +141,9 @@ public partial class FaqQuestionsManagement
         {
             await FaqQuestionAdminAppService.MoveDownAsync(question.Id);
             await Notify.Success(L["SuccessfullyMovedDown"]);
-            if (MudTable != null)
+            if (Table != null)
             {
-                await InvokeAsync(() => MudTable.ReloadServerData());
+                await InvokeAsync(() => Table.ReloadServerData());
             }
         }
         catch (Exception ex)
@@ -185,9 +185,9 @@ public partial class FaqQuestionsManagement
             // The dialog closes only when creation succeeds, so the user's input survives an
             // error.
             await CloseCreateDialogAsync();
-            if (MudTable != null)
+            if (Table != null)
             {
-                await InvokeAsync(() => MudTable.ReloadServerData());
+                await InvokeAsync(() => Table.ReloadServerData());
             }
         }
         catch (Exception ex)
@@ -225,9 +225,9 @@ public partial class FaqQuestionsManagement
         {
             await FaqQuestionAdminAppService.UpdateAsync(EditingEntityId, EditingEntity);
             await CloseEditDialogAsync();
-            if (MudTable != null)
+            if (Table != null)
             {
-                await InvokeAsync(() => MudTable.ReloadServerData());
+                await InvokeAsync(() => Table.ReloadServerData());
             }
         }
         catch (Exception ex)
@@ -238,7 +238,7 @@ public partial class FaqQuestionsManagement
 
     protected virtual async Task OpenDeleteDialogAsync(FaqQuestionDto entity)
     {
-        DeleteEntityId = entity;
+        DeletingEntity = entity;
 
         if (DeleteModal != null)
         {
@@ -249,7 +249,7 @@ public partial class FaqQuestionsManagement
     protected virtual async Task CloseDeleteDialogAsync()
     {
         // Clears the selection before closing, so a cancelled delete cannot be confirmed later.
-        DeleteEntityId = null;
+        DeletingEntity = null;
 
         if (DeleteModal != null)
         {
@@ -260,19 +260,19 @@ public partial class FaqQuestionsManagement
     protected virtual async Task ConfirmDeleteAsync()
     {
         // The selection is null after the dialog closes, so a late confirm click sends no delete.
-        if (DeleteEntityId == null)
+        if (DeletingEntity == null)
         {
             return;
         }
         try
         {
-            await FaqQuestionAdminAppService.DeleteAsync(DeleteEntityId.Id);
+            await FaqQuestionAdminAppService.DeleteAsync(DeletingEntity.Id);
             // The dialog closes only after the delete succeeds; on failure it stays open with the
             // selection kept.
             await CloseDeleteDialogAsync();
-            if (MudTable != null)
+            if (Table != null)
             {
-                await InvokeAsync(() => MudTable.ReloadServerData());
+                await InvokeAsync(() => Table.ReloadServerData());
             }
         }
         catch (Exception ex)
