@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System;
 using System.Threading.Tasks;
-using tr = System.Threading.Tasks;
 using Volo.Abp;
 using Volo.Abp.Application.Dtos;
 using Volo.Abp.ObjectExtending;
@@ -31,9 +30,9 @@ public partial class PageUpdate
 
     protected UpdatePageInputDto? EditingPage { get; set; }
 
-    private MudForm? ModalManager;
+    private MudForm? Form;
 
-    protected override async tr.Task OnInitializedAsync()
+    protected override async Task OnInitializedAsync()
     {
         await GetEditingPageAsync();
     }
@@ -42,7 +41,7 @@ public partial class PageUpdate
     /// Rebuilds the edit DTO from the fetched page and carries the ConcurrencyStamp through, so the
     /// update is checked against the version that was loaded.
     /// </summary>
-    protected virtual async tr.Task GetEditingPageAsync()
+    protected virtual async Task GetEditingPageAsync()
     {
         var editingPage = await PageAdminAppService.GetAsync(Id);
         EditingPage = new UpdatePageInputDto()
@@ -59,7 +58,7 @@ public partial class PageUpdate
         editingPage.MapExtraPropertiesTo(EditingPage);
     }
 
-    protected virtual async tr.Task UpdatePageAsync()
+    protected virtual async Task UpdatePageAsync()
     {
         if (EditingPage is null)
         {
@@ -70,10 +69,10 @@ public partial class PageUpdate
         {
             // The form reference is null until the markup renders it, which only happens once
             // EditingPage is loaded; without a form the update is sent unvalidated.
-            if (ModalManager!=null)
+            if (Form!=null)
             {
-                await ModalManager.Validate();
-                if (!ModalManager.IsValid)
+                await Form.Validate();
+                if (!Form.IsValid)
                 {
                     return;
                 }
