@@ -38,7 +38,7 @@ public partial class TagManagement
 
     protected List<TagDefinitionDto>? TagDefinitions { get; set; }
 
-    private MudTable<TagDto>? MudTable;
+    private MudTable<TagDto>? Table;
     private MudDialog? CreateDialog;
     private MudDialog? EditDialog;
     private MudDialog? DeleteDialog;
@@ -103,11 +103,11 @@ public partial class TagManagement
 
     protected virtual async Task SearchAsync()
     {
-        if (MudTable is not null)
+        if (Table is not null)
         {
             await InvokeAsync(async () =>
             {
-                await MudTable.ReloadServerData();
+                await Table.ReloadServerData();
             });
         }
     }
@@ -171,11 +171,11 @@ public partial class TagManagement
             // the dialog stays open with the entered values and the error is shown.
             await CloseCreateDialogAsync();
 
-            if (MudTable is not null)
+            if (Table is not null)
             {
                 await InvokeAsync(async () =>
                 {
-                    await MudTable.ReloadServerData();
+                    await Table.ReloadServerData();
                 });
             }
         }
@@ -220,11 +220,11 @@ public partial class TagManagement
             // On failure the edit dialog stays open so the user can correct the name.
             await CloseEditDialogAsync();
 
-            if (MudTable is not null)
+            if (Table is not null)
             {
                 await InvokeAsync(async () =>
                 {
-                    await MudTable.ReloadServerData();
+                    await Table.ReloadServerData();
                 });
             }
         }
@@ -278,11 +278,11 @@ public partial class TagManagement
             // set so the user can retry.
             await CloseDeleteDialogAsync();
 
-            if (MudTable is not null)
+            if (Table is not null)
             {
                 await InvokeAsync(async () =>
                 {
-                    await MudTable.ReloadServerData();
+                    await Table.ReloadServerData();
                 });
             }
         }
