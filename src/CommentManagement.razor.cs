@@ -63,13 +63,11 @@ public partial class CommentManagement : CmsKitProMudBlazorComponentBase
         var mappedList = ObjectMapper.Map<List<CommentWithAuthorDto>,List<CommentWithAuthorViewModel>>(
             result.Items.ToList());
         
-        var response = new TableData<CommentWithAuthorViewModel>
+        return new TableData<CommentWithAuthorViewModel>
         {
             TotalItems = (int)result.TotalCount,
             Items = mappedList
         };
-
-        return response;
     }
 
     private static string GetSorting(TableState state)

@@ -64,7 +64,7 @@ public class PageCreate : CmsKitProMudBlazorComponentBase
             await PageAdminAppService.CreateAsync(Page);
             // Relative path, so it resolves against the app base URI and does not keep the culture
             // segment.
-            NavigationManager.NavigateTo($"Cms/Pages");
+            NavigationManager.NavigateTo("Cms/Pages");
         }
         catch (Exception ex)
         {

@@ -26,7 +26,7 @@ public partial class CmsKitProAdminSettingManagementComponent
     protected IContactSettingsAppService ContactSettingsAppService { get; set; }
 
     [Inject]
-    private ICurrentApplicationConfigurationCacheResetService cacheResetService { get; set; }
+    private ICurrentApplicationConfigurationCacheResetService CacheResetService { get; set; }
 
     /// <summary>
     /// Null until OnInitializedAsync loads it. The markup renders nothing while it is null.
@@ -67,7 +67,7 @@ public partial class CmsKitProAdminSettingManagementComponent
 
         // Resetting the configuration cache after the update keeps clients from reading the old
         // receiver address.
-        await cacheResetService.ResetAsync();
+        await CacheResetService.ResetAsync();
 
         await Notify.Success(L["SavedSuccessfully"]);
     }
