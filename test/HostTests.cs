@@ -40,7 +40,7 @@ public class HostTests : ModuleTestContext
         Assert.Equal(new[] { "Faq", "Poll" }, page.FindAll("h6").Select(h => h.TextContent));
         Assert.NotNull(page.Find("[name=groupName]"));
         var picker = page.FindComponent<MudSelect<string>>();
-        page.InvokeAsync(() => picker.Instance.OpenMenu());
+        await page.InvokeAsync(() => picker.Instance.OpenMenu());
         page.WaitForAssertion(() => page.FindAll(".mud-popover-open .mud-list-item").Single(i => i.TextContent.Trim() == "best-day").Click());
         page.WaitForAssertion(() => Assert.Equal("c1", picker.Instance.Value));
     }
